@@ -8,8 +8,6 @@ using System.Web;
 using Microsoft.SharePoint.Portal;
 using Microsoft.SharePoint.Portal.SiteData;
 using Microsoft.SharePoint.Portal.Topology;
-using Microsoft.SharePoint.Portal.Server.Search;
-using Microsoft.SharePoint.Portal.Knowledge;
 
 namespace TrainingInstaller
 {
