@@ -46,7 +46,7 @@ namespace TrainingInstaller
 
 			// The upload is completed by requesting the response. An error status from the server
 			// surfaces here as a WebException.
-			putStream.GetResponse();
+			putStream.GetResponse().Close();
 
 		}
 

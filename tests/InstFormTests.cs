@@ -1,8 +1,12 @@
 // Tests of the installer's jobs, run through the window's own click handlers as a user runs them.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -10,8 +14,54 @@ using Xunit;
 
 namespace TrainingInstaller.Tests
 {
-	public class InstFormTests
+	/// <summary>
+	/// The stand-in for the portal's web front (stubs/portal-web), on a free port of 127.0.0.1.
+	/// </summary>
+	public class PortalWeb : IDisposable
 	{
+		public readonly string Root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+		public readonly int Port = FreePort();
+		private Process _nginx;
+
+		public PortalWeb()
+		{
+			ProcessStartInfo start = new ProcessStartInfo("bash", "portal-web/start.sh " + Root + " " + Port);
+			start.WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			start.UseShellExecute = false;
+			_nginx = Process.Start(start);
+			for (int tries = 0; tries < 100; tries++)
+			{
+				try
+				{
+					new TcpClient("127.0.0.1", Port).Close();
+					return;
+				}
+				catch (SocketException)
+				{
+					Thread.Sleep(100);
+				}
+			}
+			throw new Exception("The stand-in web front did not start.");
+		}
+
+		public static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		public void Dispose()
+		{
+			_nginx.Kill();
+		}
+	}
+
+	public class InstFormTests : IClassFixture<PortalWeb>
+	{
+		private readonly PortalWeb _web;
 		private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 		private readonly InstForm _form;
 		private int _boxes = 0;
@@ -19,8 +69,9 @@ namespace TrainingInstaller.Tests
 		/// <summary>
 		/// Opens the window in a new current folder that holds copies of the shipped IisFiles and SpsFiles.
 		/// </summary>
-		public InstFormTests()
+		public InstFormTests(PortalWeb web)
 		{
+			_web = web;
 			foreach (string name in new string[] { "IisFiles", "SpsFiles" })
 			{
 				Directory.CreateDirectory(Path.Combine(_folder, name));
@@ -133,6 +184,85 @@ namespace TrainingInstaller.Tests
 			Assert.Equal(1, _boxes);
 			Assert.Contains("already exists", Status);
 			Assert.Empty(Directory.GetFileSystemEntries(installed));
+		}
+
+		[Fact]
+		public void SpsInstallUploadsEachFile()
+		{
+			// More files than the two connections that the runtime opens to one server at a time.
+			string spsFiles = Path.Combine(_folder, "SpsFiles");
+			File.WriteAllText(Path.Combine(spsFiles, "two.htm"), "two");
+			File.WriteAllText(Path.Combine(spsFiles, "three.htm"), "three");
+			Enter("txtSiteUrl", "127.0.0.1:" + _web.Port);
+			Enter("txtAreaName", "Course");
+
+			Click("btnSpsInstall");
+
+			Assert.Equal(0, _boxes);
+			Assert.Equal("Installation complete.", Status);
+			WebClient client = new WebClient();
+			foreach (string name in FileNames(spsFiles))
+			{
+				string url = "http://127.0.0.1:" + _web.Port + "/Course/" + name;
+				Assert.Equal(File.ReadAllBytes(Path.Combine(spsFiles, name)), client.DownloadData(url));
+			}
+		}
+
+		[Theory]
+		[InlineData("<ENTER PORTAL NAME HERE>")]
+		[InlineData(" ")]
+		public void SpsInstallRefusesMissingPortalName(string portalName)
+		{
+			Enter("txtSiteUrl", portalName);
+
+			string log = Click("btnSpsInstall");
+
+			Assert.Equal(1, _boxes);
+			Assert.StartsWith("Please specify the Portal Name", Status);
+			Assert.DoesNotContain("Copying file", log);
+		}
+
+		[Fact]
+		public void SpsInstallRefusesLocalhost()
+		{
+			Enter("txtSiteUrl", "localhost:" + _web.Port);
+			Enter("txtAreaName", "Local");
+
+			Click("btnSpsInstall");
+
+			Assert.Equal(1, _boxes);
+			Assert.Contains("'localhost' is not supported", Status);
+			Assert.False(Directory.Exists(Path.Combine(_web.Root, "Local")));
+		}
+
+		[Fact]
+		public void SpsInstallRefusesSameAreaTwice()
+		{
+			Enter("txtSiteUrl", "127.0.0.1:" + _web.Port);
+			Enter("txtAreaName", "Twice");
+
+			Click("btnSpsInstall");
+			Assert.Equal("Installation complete.", Status);
+			Click("btnSpsInstall");
+
+			Assert.Equal(1, _boxes);
+			Assert.Contains("'Twice' already exists", Status);
+		}
+
+		[Fact]
+		public void SpsInstallRollsBackFailedUpload()
+		{
+			Enter("txtSiteUrl", "127.0.0.1:" + PortalWeb.FreePort());
+			Enter("txtAreaName", "Rollback");
+
+			for (int attempt = 0; attempt < 2; attempt++)
+			{
+				string log = Click("btnSpsInstall");
+				Assert.Contains("Could not install files", log);
+				Assert.DoesNotContain("already exists", log);
+				Assert.Equal("Installation rollback complete. Training area was not installed.", Status);
+			}
+			Assert.Equal(2, _boxes);
 		}
 	}
 }
