@@ -30,6 +30,11 @@ namespace TrainingInstaller
 			{
 				InstForm.Note("Installation complete.");
 			}
+			else
+			{
+				// The partly filled folder goes, so a retry is not refused as an existing install.
+				Directory.Delete(installDir, true);
+			}
 
 		}
 

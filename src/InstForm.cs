@@ -68,6 +68,7 @@ namespace TrainingInstaller
             // type.
             p.StartInfo.FileName = Path.Combine(Environment.CurrentDirectory, "readme.txt");
             p.Start();
+            p.Dispose();
         }
 
         public void CreateMainMenu()

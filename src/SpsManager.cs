@@ -37,12 +37,21 @@ namespace TrainingInstaller
 			putStream.Headers.Add("Translate", "F");
 
 			Stream outstream = putStream.GetRequestStream();
-			Stream instream = File.OpenRead(sourceFile);
+			try
+			{
+				using (Stream instream = File.OpenRead(sourceFile))
+				{
+					CopyStream(instream, outstream);
+				}
 
-			CopyStream(instream, outstream);
-
-			outstream.Close();
-			instream.Close();
+				outstream.Close();
+			}
+			catch
+			{
+				// An upload that fails midway is aborted, which releases its connection to the server.
+				putStream.Abort();
+				throw;
+			}
 
 			// The upload is completed by requesting the response. An error status from the server
 			// surfaces here as a WebException.

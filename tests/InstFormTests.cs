@@ -187,6 +187,24 @@ namespace TrainingInstaller.Tests
 		}
 
 		[Fact]
+		public void IisInstallRemovesFolderOfFailedCopy()
+		{
+			string installed = Path.Combine(_folder, "wwwroot", "Course");
+			Enter("txtWwwRootPath", Path.Combine(_folder, "wwwroot"));
+			Enter("txtFolderName", "Course");
+			using (File.Open(Path.Combine(_folder, "IisFiles", "index.htm"), FileMode.Open, FileAccess.Read, FileShare.None))
+			{
+				Click("btnStandardInstall");
+			}
+
+			Assert.StartsWith("Could not install files", Status);
+			Assert.False(Directory.Exists(installed));
+			Click("btnStandardInstall");
+			Assert.Equal("Installation complete.", Status);
+			Assert.Equal(1, _boxes);
+		}
+
+		[Fact]
 		public void SpsInstallUploadsEachFile()
 		{
 			// More files than the two connections that the runtime opens to one server at a time.
@@ -262,6 +280,25 @@ namespace TrainingInstaller.Tests
 				Assert.DoesNotContain("already exists", log);
 				Assert.Equal("Installation rollback complete. Training area was not installed.", Status);
 			}
+			Assert.Equal(2, _boxes);
+		}
+
+		[Fact]
+		public void SpsInstallReleasesConnectionOfFailedUpload()
+		{
+			Enter("txtSiteUrl", "127.0.0.1:" + _web.Port);
+			Enter("txtAreaName", "Locked");
+			// As many failed uploads as the connections that the runtime opens to one server at a time.
+			using (File.Open(Path.Combine(_folder, "SpsFiles", "index.htm"), FileMode.Open, FileAccess.Read, FileShare.None))
+			{
+				Click("btnSpsInstall");
+				Click("btnSpsInstall");
+			}
+
+			Stopwatch watch = Stopwatch.StartNew();
+			Click("btnSpsInstall");
+			Assert.Equal("Installation complete.", Status);
+			Assert.True(watch.Elapsed < TimeSpan.FromSeconds(30), "The install waited " + watch.Elapsed + " for a connection.");
 			Assert.Equal(2, _boxes);
 		}
 	}
