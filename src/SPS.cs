@@ -96,8 +96,7 @@ namespace TrainingInstaller
 		public Area GetArea(string name)
 		{
 			AreaCollection subAreas = this.HomeSubAreas;
-			Area a = subAreas[name];
-			return a;
+			return subAreas[name];
 		}
 
 		public string SiteUrl
@@ -116,9 +115,7 @@ namespace TrainingInstaller
 				TopologyManager tm = new TopologyManager();
 				Uri uri = new Uri(_siteUrl);
 				PortalSiteCollection ps = tm.PortalSites;
-				PortalContext portalContext = PortalApplication.GetContext(ps[uri]);
-			
-				return portalContext;
+				return PortalApplication.GetContext(ps[uri]);
 			}
 		}
 		public AreaCollection HomeSubAreas

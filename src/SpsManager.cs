@@ -105,8 +105,7 @@ namespace TrainingInstaller
 				}
 
 				InstForm.Note("Creating topic: " + areaName);
-				string areaUrl;
-				areaUrl = _sps.CreateArea(areaName);
+				string areaUrl = _sps.CreateArea(areaName);
 
 				InstForm.Note("Topic '" + areaName + "' has been created.");
 				return areaUrl;
