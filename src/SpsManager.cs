@@ -29,14 +29,14 @@ namespace TrainingInstaller
 		{
 
 			// put the file in SPS
-			WebRequest putStream = WebRequest.Create(destUri);
-			putStream.Method = "PUT";
-			putStream.Credentials = CredentialCache.DefaultCredentials;
+			WebRequest putRequest = WebRequest.Create(destUri);
+			putRequest.Method = "PUT";
+			putRequest.Credentials = CredentialCache.DefaultCredentials;
 			// "Translate: F" is the WebDAV header asking the server to store the body as a raw
 			// file rather than process it.
-			putStream.Headers.Add("Translate", "F");
+			putRequest.Headers.Add("Translate", "F");
 
-			Stream outstream = putStream.GetRequestStream();
+			Stream outstream = putRequest.GetRequestStream();
 			try
 			{
 				using (Stream instream = File.OpenRead(sourceFile))
@@ -49,13 +49,13 @@ namespace TrainingInstaller
 			catch
 			{
 				// An upload that fails midway is aborted, which releases its connection to the server.
-				putStream.Abort();
+				putRequest.Abort();
 				throw;
 			}
 
 			// The upload is completed by requesting the response. An error status from the server
 			// surfaces here as a WebException.
-			putStream.GetResponse().Close();
+			putRequest.GetResponse().Close();
 
 		}
 
